@@ -90,15 +90,15 @@ namespace System.Windows
             }
         }
 
-        internal static void After(TimeSpan delay, Action action) => _queue.Add((_now + delay, action));
+        internal static void After(TimeSpan delay, Action action) => _queue.Insert(_queue.Count(q => q.At <= _now + delay), (_now + delay, action));
 
         private static void Advance(int milliseconds)
         {
             var end = _now + TimeSpan.FromMilliseconds(milliseconds);
-            while (_queue.Count > 0 && _queue.Min(q => q.At) <= end)
+            while (_queue.Count > 0 && _queue[0].At <= end)
             {
-                var next = _queue.OrderBy(q => q.At).First();
-                _queue.Remove(next);
+                var next = _queue[0];
+                _queue.RemoveAt(0);
                 _now = next.At;
                 Invoke(next.Action);
             }
@@ -145,9 +145,9 @@ namespace System.Windows
             {
                 XamlServices.Transform(new XamlXmlReader(stream), new XamlObjectWriter(new XamlSchemaContext(), settings));
             }
-            foreach (var storyboard in (component as FrameworkElement)?.Resources.OfType<Storyboard>() ?? Enumerable.Empty<Storyboard>())
+            if (component is FrameworkElement owner)
             {
-                storyboard.Owner = (FrameworkElement)component;
+                owner.Resources.OfType<Storyboard>().ToList().ForEach(s => s.Owner = owner);
             }
         }
 
