@@ -61,7 +61,7 @@ namespace ReflectionIT.Silverlight.RollMenu
             set
             {
                 _angle = value;
-                this.MyAngle.Angle = (double)value;
+                this.MyAngle.Angle = value;
             }
         }
 
