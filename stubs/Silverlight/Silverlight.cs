@@ -42,11 +42,11 @@ namespace System.Windows
                 Invoke(() => _app.OnStartup(new StartupEventArgs { InitParams = pairs.ToDictionary(p => p[0], p => p.Last()) }));
                 var page = (UserControl)_app.RootVisual;
                 Invoke(page.OnLoaded);
+                var items = ((Panel)page.Content).Children;
                 bool overPage = true;
                 for (string line = "wait 0"; line != null; line = input.ReadLine())
                 {
                     string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                    var items = ((Panel)page.Content).Children;
                     var item = words.Length > 1 && words[0] != "wait" ? Path(items[int.Parse(words[1])]).ToList() : null;
                     switch (words.FirstOrDefault())
                     {
